@@ -130,7 +130,7 @@ namespace TetravexCE {
 			}
 		}
 		public Point cellIndex(Point mousePos) {
-			int szW = rr.Width/_dims.Width, szH = rr.Height/_dims.Height;
+			int szW = (rr.Width - 1)/_dims.Width, szH = (rr.Height - 1)/_dims.Height;
 			int col = (mousePos.X - rr.Left)/szW;
 			int row = (mousePos.Y - rr.Top)/szH;
 			// Clicks past the last full cell are clamped to the last row or column.

@@ -41,7 +41,7 @@ namespace TetravexCE.Tests {
 		}
 
 		[Fact]
-		public void startOpensAn3x3GameWithAnEmptyWhiteHalf() {
+		public void startOpensA3x3GameWithAnEmptyWhiteHalf() {
 			d.open();
 			Assert.Equal(new Size(3, 3), d.game.dims);
 			Assert.True(d.item("3x3").Checked);

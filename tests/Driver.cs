@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using TetravexCE;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -27,7 +26,7 @@ namespace TetravexCE.Tests {
 				foreach(Form f in Application.OpenForms.Cast<Form>().ToList()) {
 					if(f is TetraForm)
 						continue;
-					boxes.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+					boxes.Add(f.Text + ": " + field(f, "msgbox_text"));
 					f.Close();
 				}
 			};

@@ -94,10 +94,10 @@ namespace TetravexCE {
 			// A missing or unreadable settings file is ignored, so the form starts with an empty
 			// dictionary and the designer defaults.
 			try {
-				TextReader sr = new StreamReader(_cfgPath);
-				XmlSerializer ser = new XmlSerializer(_settings.GetType());
-				_settings = (SerializableDictionary<String, String>)ser.Deserialize(sr);
-				sr.Close();
+				using(TextReader sr = new StreamReader(_cfgPath)) {
+					XmlSerializer ser = new XmlSerializer(_settings.GetType());
+					_settings = (SerializableDictionary<String, String>)ser.Deserialize(sr);
+				}
 			} catch(Exception) {}
 			{
 				String val;

@@ -212,6 +212,13 @@ namespace TetravexCE.Tests {
 			d.open();
 			Assert.True(d.item("Show icons").Checked);
 			Assert.True(d.item("Show numbers").Checked);
+			if(readable)
+				return;
+			d.click("Show numbers");
+			d.click("Quit");
+			d.pump(() => d.form.IsDisposed);
+			d.open();
+			Assert.False(d.item("Show numbers").Checked);
 		}
 
 		[Fact]

@@ -119,10 +119,13 @@ namespace TetravexCE {
 						bool b = checkRestrictions(new Point(col, row), game.selectedBrick);
 						Pen p = b ? _allowPen : _denyPen;
 						if(game.drawIcons) {
+							// Each resource read makes a new bitmap, so it is disposed once drawn.
 							if(!b)
-								g.DrawImage(Properties.Resources.Disabled, r1.Left+1, r1.Top+1);
+								using(Bitmap icon = Properties.Resources.Disabled)
+									g.DrawImage(icon, r1.Left+1, r1.Top+1);
 							else
-								g.DrawImage(Properties.Resources.Enabled, r1.Left+1, r1.Top+1);
+								using(Bitmap icon = Properties.Resources.Enabled)
+									g.DrawImage(icon, r1.Left+1, r1.Top+1);
 						}
 						g.DrawRectangle(p, r1);
 					}

@@ -40,5 +40,11 @@ namespace TetravexCE {
 			}
 			base.OnResize(e);
 		}
+
+		protected override void Dispose(bool disposing) {
+			if (disposing && _backBuffer != null)
+				_backBuffer.Dispose();
+			base.Dispose(disposing);
+		}
 	}
 }

@@ -58,7 +58,7 @@ namespace TetravexCE {
 			_denyPen = new Pen(Color.Red) { DashStyle = DashStyle.Dash };
 		}
 
-		Rectangle rr;
+		Rectangle _lastRect;
 
 		private readonly Size _dims;
 		public Size dims {
@@ -98,7 +98,7 @@ namespace TetravexCE {
 
 			// The last drawn rectangle is kept so that cellIndex can map clicks. cellIndex is
 			// valid only after at least one render.
-			rr = r;
+			_lastRect = r;
 
 			// Cells are sized from the rectangle minus one pixel, with a one-pixel inset on each
 			// side of every cell.
@@ -133,9 +133,9 @@ namespace TetravexCE {
 			}
 		}
 		public Point cellIndex(Point mousePos) {
-			int szW = (rr.Width - 1)/_dims.Width, szH = (rr.Height - 1)/_dims.Height;
-			int col = (mousePos.X - rr.Left)/szW;
-			int row = (mousePos.Y - rr.Top)/szH;
+			int szW = (_lastRect.Width - 1)/_dims.Width, szH = (_lastRect.Height - 1)/_dims.Height;
+			int col = (mousePos.X - _lastRect.Left)/szW;
+			int row = (mousePos.Y - _lastRect.Top)/szH;
 			// Clicks past the last full cell are clamped to the last row or column.
 			return new Point(Math.Min(col, _dims.Width-1), Math.Min(row, _dims.Height-1));
 		}

@@ -14,7 +14,7 @@ namespace TetravexCE {
 		public bool				drawIcons;
 		public bool				paused						= false;
 
-		Rectangle				rr;
+		Rectangle				_lastRect;
 		readonly Size			_dims;
 		GameBoard				_srcBoard;
 		GameBoard				_dstBoard;
@@ -68,22 +68,22 @@ namespace TetravexCE {
 		public GameBoard dstBoard	{ get { return _dstBoard; } }
 
 		public GameBoard clickedBoard(Point pt) {
-			// Must mirror the split in render, which stores rr; before the first render rr is
-			// empty and every click maps to the target board.
-			if (rr.Width > rr.Height) {
-				if (pt.X >= rr.Width / 2)	return _srcBoard;
-				else						return _dstBoard;
+			// Must mirror the split in render, which stores _lastRect; before the first render
+			// _lastRect is empty and every click maps to the target board.
+			if (_lastRect.Width > _lastRect.Height) {
+				if (pt.X >= _lastRect.Width / 2)	return _srcBoard;
+				else								return _dstBoard;
 			}
 			else {
-				if (pt.Y >= rr.Height / 2)	return _srcBoard;
-				else						return _dstBoard;
+				if (pt.Y >= _lastRect.Height / 2)	return _srcBoard;
+				else								return _dstBoard;
 			}
 		}
 
 		public Size dims			{ get { return _dims; } }
 
 		public void render(Graphics g, Rectangle r) {
-			rr = r;
+			_lastRect = r;
 			if (!paused) {
 				if (r.Width > r.Height) {
 					_dstBoard.render(g, new Rectangle(r.Left,               r.Top, r.Width / 2, r.Height));

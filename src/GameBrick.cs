@@ -58,10 +58,10 @@ namespace TetravexCE {
 		static Font _font = new Font(FontFamily.GenericSerif, 8.0f, FontStyle.Bold);
 		static Brush _fw = new SolidBrush(Color.White), _fb = new SolidBrush(Color.Black);
 
-		private static EdgeType genEdge(Random _rnd) {
+		private static EdgeType genEdge(Random rnd) {
 			// The upper bound of Random.Next is exclusive, hence Max + 1. This yields values 0
 			// through 9.
-			return (EdgeType)_rnd.Next((int)EdgeType.Start, (int)EdgeType.Max + 1);
+			return (EdgeType)rnd.Next((int)EdgeType.Start, (int)EdgeType.Max + 1);
 		}
 
 		public EdgeType edgeLeft { get { return _l; } set { _l = value; } }

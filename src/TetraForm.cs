@@ -239,8 +239,8 @@ namespace TetravexCE {
 				if(kvp.Key.StartsWith("score_")) {
 					// This removes the six-character "score_" prefix and leaves the size, e.g.
 					// "3x3".
-					String ket = kvp.Key.Remove(0, 6);
-					sb.Append(ket);
+					String size = kvp.Key.Remove(0, 6);
+					sb.Append(size);
 					sb.Append(": ");
 					sb.Append(kvp.Value);
 					sb.Append("\n");

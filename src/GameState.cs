@@ -109,7 +109,7 @@ namespace TetravexCE {
 
 		static GameBrick.EdgeType genEdge() {
 			// Upper bound is exclusive, giving edge values 0 to 9.
-			return (GameBrick.EdgeType) _rnd.Next(0, 10);
+			return (GameBrick.EdgeType) _rnd.Next((int) GameBrick.EdgeType.Start, (int) GameBrick.EdgeType.Max + 1);
 		}
 	}
 }
